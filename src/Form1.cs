@@ -210,7 +210,7 @@ namespace NwSapSetupAdmin
                                 {
                                  ((NwSapSetupUiLib.IFinishPage)wizardUI.FinishPage).Description="ProductExportFinishPageSuccess";
                                 }
-                                curType = progressPage.Type; //set to get comm to stop
+                                curType = finishPage.Type; //go on to the finish page
                               
                                   ((NwSapAdminEngineLib.INwSapAdminDataManager)adminEngine.DM).SaveRemoteDatabases(folderScanResults as NwSapAdminEngineLib.ScanResults);
                               
@@ -610,7 +610,7 @@ namespace NwSapSetupAdmin
                                 skipDialogs = true;
                                 adminEngine.Execute();
 
-                                curType = progressPage.Type; //set to get comm to stop
+                                curType = finishPage.Type; //go on to the finish page
                               
                                 string strImportResult = "";
                                 if (adminEngine.DE.ErrorManager.NumErrors > 0)
