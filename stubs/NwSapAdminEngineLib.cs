@@ -327,12 +327,12 @@ namespace NwSapAdminEngineLib
         public ErrorManager ErrorManager { get; }
         public ActivityRecorder ActivityRecorder { get; } = new ActivityRecorder();
         public ISapSmartDeleter SmartDeleter { get; } = new SmartDeleter();
-        public string LogFile { get; } = Path.Combine(Path.GetTempPath(), "NwSapSetupAdmin.log");
+        private readonly string strLogFile = Path.Combine(Path.GetTempPath(), "NwSapSetupAdmin.log");
 
         /// <summary>The text of a key of Strings.xml; a key it does not hold comes back as itself.</summary>
         public string GetStringGivenKey(string strKey) => strings.TryGetValue(strKey, out string strText) ? strText : strKey;
         public ICabinetSession CreateCabinetSession() => new CabinetSession();
-        public void Log(string strText) => File.AppendAllText(LogFile, DateTime.Now + " " + strText + Environment.NewLine);
+        public void Log(string strText) => File.AppendAllText(strLogFile, DateTime.Now + " " + strText + Environment.NewLine);
     }
 
     public class ActionsEventRegistrar

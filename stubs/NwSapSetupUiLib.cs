@@ -255,7 +255,6 @@ namespace NwSapSetupUiLib
     public class NwSapSetupUIManagerClass : NwSapAdminEngineLib.ISvrEngineEvents, NwSapAdminEngineLib.IActionEventHandler
     {
         private readonly List<WizardPage> pages = new List<WizardPage>();
-        private readonly Dictionary<tagPageType, IUICallbacks> callbackHandlers = new Dictionary<tagPageType, IUICallbacks>();
 
         public WizardPage WelcomePage { get; private set; }
         public FolderPathPage FolderPathPage { get; private set; }
@@ -278,7 +277,8 @@ namespace NwSapSetupUiLib
                 pages.Add(page);
         }
 
-        public void RegisterUICallbackHandler(tagPageType pageType, IUICallbacks handler) => callbackHandlers[pageType] = handler;
+        // The stand-in's pages call no handler back: the tree nodes tell the scan's own callback of each selection.
+        public void RegisterUICallbackHandler(tagPageType pageType, IUICallbacks handler) { }
 
         /// <summary>Shows the pages from the index on; returns on Next of the last page or on Cancel, with the index of that page.</summary>
         public void ShowStdInstWizGivenIndex(uint uiIndex, out uint uiGotoPage, out tagPageType pageType, out WizPageResult pageResult)

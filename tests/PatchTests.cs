@@ -53,15 +53,10 @@ namespace NwSapSetupAdmin.Tests
                     "class Update { static void Main(string[] args) { System.IO.File.WriteAllText(@\"" + strArguments + "\", string.Join(\"|\", args)); } }");
                 string strPatch = BuildPatch(folders.Path("patch"), "SAP Test");
                 string finish = null;
-                // The job ends with Application.Exit(), which ends every later message loop of its thread: it gets a thread of its own.
-                var thread = new Thread(() =>
-                {
-                    using (Form1 form = folders.Open())
-                    using (new Person(Press("Next >"), Enter(strPatch), Press("Next >", page => finish = Text(page))))
-                        TestFolders.Menu(form, "Patch Server...");
-                });
-                thread.Start();
-                thread.Join();
+                using (Form1 form = folders.Open())
+                using (new Person(Press("Next >"), Enter(strPatch), Press("Next >", page => finish = Text(page))))
+                    TestFolders.Menu(form, "Patch Server...");
+                Application.DoEvents(); // takes the quit message of the job's Application.Exit(), which would end the next test's windows
                 for (int i = 0; i < 100 && !File.Exists(strArguments); i++)
                     Thread.Sleep(100);
                 Assert.Contains("The Patch is valid", finish);
