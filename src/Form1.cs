@@ -430,6 +430,7 @@ namespace NwSapSetupAdmin
 
                         wizardState = finishPage.Show();
 
+                        if (strPatchFileExt == ".exe") // a cabinet given as the patch is the admin's own
                         {
                             m_dLogString("Deleting extracted cabinet: " + strCabinetPath);
                             File.Delete(strCabinetPath);

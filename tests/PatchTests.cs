@@ -65,6 +65,23 @@ namespace NwSapSetupAdmin.Tests
         }
 
         [Fact]
+        public void PatchGivenAsCabinetIsKept()
+        {
+            using (var folders = new TestFolders())
+            {
+                folders.AddProduct("patch/Setup", "Alpha");
+                string strCabinet = Path.Combine(folders.Path("patch"), "update.cab");
+                File.Copy(BuildPatch(folders.Path("patch"), "SAP Test"), strCabinet); // cabextract reads the cabinet inside the patch
+                string finish = null;
+                using (Form1 form = folders.Open())
+                using (new Person(Press("Next >"), Enter(strCabinet), Press("Cancel", page => finish = Text(page))))
+                    TestFolders.Menu(form, "Patch Server...");
+                Assert.Contains("does not contain any updated components", finish);
+                Assert.True(File.Exists(strCabinet));
+            }
+        }
+
+        [Fact]
         public void PatchOfAnotherCompanyIsRefused()
         {
             using (var folders = new TestFolders())
