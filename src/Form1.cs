@@ -135,9 +135,9 @@ namespace NwSapSetupAdmin
                                 {
                                     string strUncRootFolderPath = strFolderPath.Remove(0, 2); //first remove the "\\"
                                     int remIndex = strUncRootFolderPath.IndexOf("\\"); //remove the sub-folder path including up to the second backslash of the UNC path
-                                    string strSrvRootFolderPath = strFolderPath.Remove(remIndex, strFolderPath.Length - remIndex);
+                                    string strSrvRootFolderPath = strUncRootFolderPath.Remove(remIndex, strUncRootFolderPath.Length - remIndex);
 
-                                    rebootManager.Initialize(strUncRootFolderPath);
+                                    rebootManager.Initialize(strSrvRootFolderPath);
                                 }
                                 else
                                 {
@@ -238,6 +238,7 @@ namespace NwSapSetupAdmin
                 this.Enabled = true;
             } // while (wizard not done)
 
+            adminEngine.RemoveEngineEventsHandler(wizardUI as NwSapAdminEngineLib.ISvrEngineEvents);
             this.Focus();
         }
 
@@ -376,6 +377,7 @@ namespace NwSapSetupAdmin
                         this.m_dLogString("Failure in detaching Cabinet File from: " + cabinetExtractor.StartInfo.FileName + " to: " + cabinetExtractor.StartInfo.Arguments);
                          
                     }
+                    cabinetExtractor.Dispose();
                }
                 else if (strPatchFileExt == ".cab")
                 {
@@ -662,6 +664,7 @@ namespace NwSapSetupAdmin
 
             }
 
+            adminEngine.RemoveEngineEventsHandler(wizardUI as NwSapAdminEngineLib.ISvrEngineEvents);
             wizardUI.EmptyWizardPagesCollection();
             wizardUI.FlushMemory();
             wizardUI = null;
@@ -716,11 +719,11 @@ namespace NwSapSetupAdmin
                 ((NwSapAdminEngineLib.INwSapAdminDataManager)adminEngine.DM).SaveActivityRecordsToDefaultPath();
                 LoadAndRefreshServerHistory();
                 adminEngine.DE.ErrorManager.Reset();
-                adminEngine.RemoveEngineEventsHandler(wizardUI as NwSapAdminEngineLib.ISvrEngineEvents);
                 statusPanelSapAdminState.Text = "Server-check completed. " + ErrorsFound.ToString() + " files missing";
                 finishPage.Show();
                 statusPanelSapAdminState.Text = "Installation Server is ready...";
             }
+            adminEngine.RemoveEngineEventsHandler(wizardUI as NwSapAdminEngineLib.ISvrEngineEvents);
             this.Enabled = true;
             this.Focus();
         }
