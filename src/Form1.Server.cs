@@ -44,7 +44,7 @@ namespace NwSapSetupAdmin
             NwSapAdminEngineLib.IUITreeNode head = null;
             NwSapAdminEngineLib.IUITreeNode last = null;
 
-            folderScanResults = ((NwSapAdminEngineLib.INwSapAdminDataManager)adminEngine.DM).ScanLocationForProducts(strFolderPath);
+            folderScanResults = adminEngine.DM.ScanLocationForProducts(strFolderPath);
             if (folderScanResults == null)
             {
                 return null;

@@ -30,7 +30,7 @@ namespace NwSapSetupAdmin
 
             if (strFolderPath.Length > 0)
             {
-                folderScanResults = ((NwSapAdminEngineLib.INwSapAdminDataManager)adminEngine.DM).ScanLocationForProducts(strFolderPath);
+                folderScanResults = adminEngine.DM.ScanLocationForProducts(strFolderPath);
 
                 if (folderScanResults == null)
                 {
@@ -73,10 +73,10 @@ namespace NwSapSetupAdmin
             m_dLogString("Admin's choice: 'Export Products'");
           
             wizardUI = new NwSapSetupUiLib.NwSapSetupUIManagerClass();
-            wizardUI.Initialize(false, adminEngine.DE as NwSapSetupUiLib.INwSapSetupDataExchange);
-            adminEngine.AddEngineEventsHandler(wizardUI as NwSapAdminEngineLib.ISvrEngineEvents);
-            wizardUI.RegisterUICallbackHandler(tagPageType.ptTreePage, adminEngine.DM as NwSapSetupUiLib.IUICallbacks);
-            wizardUI.RegisterUICallbackHandler(tagPageType.ptTreePage, adminEngine.DM as NwSapSetupUiLib.IUICallbacks);
+            wizardUI.Initialize(false, adminEngine.DE);
+            adminEngine.AddEngineEventsHandler(wizardUI);
+            wizardUI.RegisterUICallbackHandler(tagPageType.ptTreePage, adminEngine.DM);
+            wizardUI.RegisterUICallbackHandler(tagPageType.ptTreePage, adminEngine.DM);
             CreateAllUiPages(ref this.wizardUI);
             //set their individual and common titles
             string strLocalTitle = adminEngine.DE.GetStringGivenKey("ProductExportPageTitle");
@@ -178,7 +178,7 @@ namespace NwSapSetupAdmin
                                     listOfProductsEligibleForExport = listOfProductsEligibleForExport.Next;
                                 }
 
-                               adminEngine.ActionsEventRegistrar.RegisterHandler(this.wizardUI as NwSapAdminEngineLib.IActionEventHandler);
+                               adminEngine.ActionsEventRegistrar.RegisterHandler(this.wizardUI);
 
                                 foreach (NwSapAdminEngineLib.IUITreeNode tree in selectedNodes)
                                 {
@@ -208,11 +208,11 @@ namespace NwSapSetupAdmin
                                 }
                                 else
                                 {
-                                 ((NwSapSetupUiLib.IFinishPage)wizardUI.FinishPage).Description="ProductExportFinishPageSuccess";
+                                 wizardUI.FinishPage.Description="ProductExportFinishPageSuccess";
                                 }
                                 curType = finishPage.Type; //go on to the finish page
                               
-                                  ((NwSapAdminEngineLib.INwSapAdminDataManager)adminEngine.DM).SaveRemoteDatabases(folderScanResults as NwSapAdminEngineLib.ScanResults);
+                                  adminEngine.DM.SaveRemoteDatabases(folderScanResults as NwSapAdminEngineLib.ScanResults);
                               
                             }
                             if (wizardState == WizPageResult.wprBack)
@@ -238,7 +238,7 @@ namespace NwSapSetupAdmin
                 this.Enabled = true;
             } // while (wizard not done)
 
-            adminEngine.RemoveEngineEventsHandler(wizardUI as NwSapAdminEngineLib.ISvrEngineEvents);
+            adminEngine.RemoveEngineEventsHandler(wizardUI);
             this.Focus();
         }
 
@@ -259,7 +259,7 @@ namespace NwSapSetupAdmin
             m_dLogString("");
             m_dLogString("Admin's choice: 'Patch Server'");
             wizardUI = new NwSapSetupUiLib.NwSapSetupUIManagerClass();
-            wizardUI.Initialize(false, adminEngine.DE as NwSapSetupUiLib.INwSapSetupDataExchange);
+            wizardUI.Initialize(false, adminEngine.DE);
             CreateAllUiPages(ref this.wizardUI);
             //set their individual and common titles
             string strLocalTitle = adminEngine.DE.GetStringGivenKey("PatchServerPageTitle");
@@ -409,7 +409,7 @@ namespace NwSapSetupAdmin
 
                        //strSource is extracted from Cab already..
                        //Now its time to scan it to see if its a valid patch, that can be used to update current server!
-                        NwSapAdminEngineLib.IScanResults patchScan=((NwSapAdminEngineLib.INwSapAdminDataManager)adminEngine.DM).ScanLocationForProducts(strSource);
+                        NwSapAdminEngineLib.IScanResults patchScan=adminEngine.DM.ScanLocationForProducts(strSource);
                      
                   
                     progressPage.EndPage();
@@ -484,9 +484,9 @@ namespace NwSapSetupAdmin
             m_dLogString("");
             m_dLogString("Admin's choice: 'Import Products'");
             wizardUI = new NwSapSetupUiLib.NwSapSetupUIManagerClass();
-            wizardUI.Initialize(false, adminEngine.DE as NwSapSetupUiLib.INwSapSetupDataExchange);
-            adminEngine.AddEngineEventsHandler(wizardUI as NwSapAdminEngineLib.ISvrEngineEvents);
-            wizardUI.RegisterUICallbackHandler(tagPageType.ptTreePage, adminEngine.DM as NwSapSetupUiLib.IUICallbacks);
+            wizardUI.Initialize(false, adminEngine.DE);
+            adminEngine.AddEngineEventsHandler(wizardUI);
+            wizardUI.RegisterUICallbackHandler(tagPageType.ptTreePage, adminEngine.DM);
             CreateAllUiPages(ref this.wizardUI);
             //set their individual and common titles
             string strLocalTitle = adminEngine.DE.GetStringGivenKey("ProductImportPageTitle");
@@ -598,7 +598,7 @@ namespace NwSapSetupAdmin
                                     listOfProductsToImport = listOfProductsToImport.Next;
                                 }
 
-                                adminEngine.ActionsEventRegistrar.RegisterHandler(this.wizardUI as NwSapAdminEngineLib.IActionEventHandler);
+                                adminEngine.ActionsEventRegistrar.RegisterHandler(this.wizardUI);
 
                                 foreach (NwSapAdminEngineLib.IUITreeNode tree in selectedNodes)
                                 {
@@ -624,7 +624,7 @@ namespace NwSapSetupAdmin
 
                                     adminEngine.DE.ErrorManager.SerializeErrors(fileErrorDocName);
                                     strImportResult = "See information on " + adminEngine.DE.ErrorManager.NumErrors.ToString() + " errors here - " + fileErrorDocName;
-                                    (wizardUI.FinishPage as NwSapSetupUiLib.IFinishPage).ErrorsDocName = adminEngine.DE.ErrorManager.ErrorDocName;
+                                    wizardUI.FinishPage.ErrorsDocName = adminEngine.DE.ErrorManager.ErrorDocName;
                                     finishPage.DisplayError = true;
                                     finishPage.Description = "ProductImportFinishPageFailed";
                                 }
@@ -664,7 +664,7 @@ namespace NwSapSetupAdmin
 
             }
 
-            adminEngine.RemoveEngineEventsHandler(wizardUI as NwSapAdminEngineLib.ISvrEngineEvents);
+            adminEngine.RemoveEngineEventsHandler(wizardUI);
             wizardUI.EmptyWizardPagesCollection();
             wizardUI.FlushMemory();
             wizardUI = null;
@@ -677,8 +677,8 @@ namespace NwSapSetupAdmin
             m_dLogString("");
             m_dLogString("Admin's choice: 'Check Server'");
             wizardUI = new NwSapSetupUiLib.NwSapSetupUIManagerClass();
-            wizardUI.Initialize(false, adminEngine.DE as NwSapSetupUiLib.INwSapSetupDataExchange);
-            adminEngine.AddEngineEventsHandler(wizardUI as NwSapAdminEngineLib.ISvrEngineEvents);
+            wizardUI.Initialize(false, adminEngine.DE);
+            adminEngine.AddEngineEventsHandler(wizardUI);
             CreateAllUiPages(ref this.wizardUI);
             //set their individual and common titles
             string strLocalTitle = adminEngine.DE.GetStringGivenKey("Installation Server Check");
@@ -698,7 +698,7 @@ namespace NwSapSetupAdmin
             if (welcomePage.Show() == WizPageResult.wprOk)
             {
                 statusPanelSapAdminState.Text = "Checking server, please wait... ";
-                adminEngine.ActionsEventRegistrar.RegisterHandler(this.wizardUI as NwSapAdminEngineLib.IActionEventHandler);
+                adminEngine.ActionsEventRegistrar.RegisterHandler(this.wizardUI);
                 adminEngine.FormulateActionsToCheckServer();
                 adminEngine.Execute();
                 string strCheckResult = "";
@@ -716,14 +716,14 @@ namespace NwSapSetupAdmin
                 }
                 string strCurrentDateTime = System.DateTime.Now.ToShortDateString() + " " + System.DateTime.Now.ToShortTimeString();
                 adminEngine.DE.ActivityRecorder.InsertActivity("Server Check", "Installation Server was checked for missing files", ErrorsFound > 0 ? "Errors: "+ErrorsFound.ToString() : "No Errors", strCheckResult, strCurrentDateTime);
-                ((NwSapAdminEngineLib.INwSapAdminDataManager)adminEngine.DM).SaveActivityRecordsToDefaultPath();
+                adminEngine.DM.SaveActivityRecordsToDefaultPath();
                 LoadAndRefreshServerHistory();
                 adminEngine.DE.ErrorManager.Reset();
                 statusPanelSapAdminState.Text = "Server-check completed. " + ErrorsFound.ToString() + " files missing";
                 finishPage.Show();
                 statusPanelSapAdminState.Text = "Installation Server is ready...";
             }
-            adminEngine.RemoveEngineEventsHandler(wizardUI as NwSapAdminEngineLib.ISvrEngineEvents);
+            adminEngine.RemoveEngineEventsHandler(wizardUI);
             this.Enabled = true;
             this.Focus();
         }
