@@ -352,10 +352,10 @@ namespace NwSapSetupAdmin
             
                 string strCabinetPath = "";
                 FileInfo fileInfo = new FileInfo(strPatchPath);
-                string strPatchFileExt = fileInfo.Extension.ToString().ToLower(); 
-                string strPatchFileWthoutExt = fileInfo.Name.Remove(fileInfo.Name.Length - 4);
+                string strPatchFileExt = fileInfo.Extension.ToLower(); 
+                string strPatchFileWithoutExt = fileInfo.Name.Remove(fileInfo.Name.Length - 4);
          
-                string strBasePotentialExtractDir = adminEngine.DE.Variables.ResolveString("%temp%\\") + strPatchFileWthoutExt;
+                string strBasePotentialExtractDir = adminEngine.DE.Variables.ResolveString("%temp%\\") + strPatchFileWithoutExt;
                 string strPotentialExtractDir = strBasePotentialExtractDir + "\\" + "sap" + timeComponent;
                 Directory.CreateDirectory(strPotentialExtractDir);
 
@@ -443,14 +443,14 @@ namespace NwSapSetupAdmin
                         {
 
                             //UpdateSvr Path can be made from patch path...
-                            string strLaunUpdateSvrPath = strSource + "\\NwUpdateInstServer.exe";
+                            string strLaunchUpdateSvrPath = strSource + "\\NwUpdateInstServer.exe";
                             string strArgToLaunch = "/Patch /Dest=\"" + System.Windows.Forms.Application.StartupPath + "\" /noDLG" + " /StartSapAdmin /ShowFinishPage" + " /rmdir=\"" + strBasePotentialExtractDir + "\"";
 
-                            this.m_dLogString("SapAdmin will now patch the Installation Server by invoking: " + strLaunUpdateSvrPath + " " + strArgToLaunch);
+                            this.m_dLogString("SapAdmin will now patch the Installation Server by invoking: " + strLaunchUpdateSvrPath + " " + strArgToLaunch);
 
                             Process updSvr = new Process();
                             updSvr.StartInfo.Arguments = strArgToLaunch;
-                            updSvr.StartInfo.FileName = strLaunUpdateSvrPath;
+                            updSvr.StartInfo.FileName = strLaunchUpdateSvrPath;
 
                             if (updSvr.Start())
                             {
@@ -460,7 +460,7 @@ namespace NwSapSetupAdmin
                             }
                             else
                             {
-                                statusPanelSapAdminState.Text = "There has been an error in executing - " + strLaunUpdateSvrPath + " " + strArgToLaunch;
+                                statusPanelSapAdminState.Text = "There has been an error in executing - " + strLaunchUpdateSvrPath + " " + strArgToLaunch;
                                 return;
                             }
                                              }
@@ -477,7 +477,7 @@ namespace NwSapSetupAdmin
                 }
 
             }//ending if wizardstate is OK
-        } //InstallWithPatch
+        } //UseWizardExecutePatch
 
         private void UseWizardImportProducts(string strImportPath)
         {
